@@ -14,7 +14,6 @@ var colony = new Faction { name = "Colony" };
 var raiders = new Faction { name = "Raiders" };
 var human = new PawnKindDef { defName = "Human" };
 Pawn Add(Faction faction, int x) => (Pawn)GenSpawn.Spawn(PawnGenerator.GeneratePawn(human, faction), new IntVec3(x, 0, 15), map);
-HediffDef Hediff(string name) => DefDatabase<HediffDef>.GetNamedSilentFail(name);
 Pawn[] Drones() => map.things.OfType<Pawn>().Where(p => p.kindDef.defName == "Valnevia_ButterflyDrone").ToArray();
 void Show(string what, Pawn pawn) => Console.WriteLine($"{what}: {pawn}, hediffs: {string.Join(", ", pawn.health.hediffSet.hediffs.Select(h => h.def))}");
 
