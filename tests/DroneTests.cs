@@ -1,11 +1,10 @@
 using System.Linq;
 using Verse;
 using Xunit;
+using static World;
 
 public class DroneTests
 {
-    private const string Live = "Valnevia_ButterflyDroneController_Live";
-    private const string Dead = "Valnevia_ButterflyDroneController_Dead";
 
     private static void Tick(int ticks)
     {

@@ -3,11 +3,10 @@ using System.Linq;
 using Valnevia.ButterflyDrones;
 using Verse;
 using Xunit;
+using static World;
 
 public class SpawnerTests
 {
-    private const string Live = "Valnevia_ButterflyDroneController_Live";
-    private const string Dead = "Valnevia_ButterflyDroneController_Dead";
     private const string Spawner = "Valnevia_OnKillButterflySpawner";
 
     private static Pawn[] NewPawns(Map map, int before) => map.things.Skip(before).OfType<Pawn>().ToArray();

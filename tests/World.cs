@@ -13,6 +13,8 @@ using Xunit;
 
 public static class World
 {
+    public const string Live = "Valnevia_ButterflyDroneController_Live";
+    public const string Dead = "Valnevia_ButterflyDroneController_Dead";
     public static readonly Faction Colony = new Faction { name = "Colony" };
     public static readonly Faction Raiders = new Faction { name = "Raiders" };
 
