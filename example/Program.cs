@@ -44,8 +44,8 @@ foreach (Pawn drone in Drones())
 Console.WriteLine("\n4. Spawn on death");
 Pawn[] drones = Drones();
 drones[0].Kill(new DamageInfo(10f, raider));
-Show("The raider's kill left", Drones().Last());
 Pawn deadDrone = Drones().Last();
+Show("The raider's kill left", deadDrone);
 int before = Drones().Length;
 drones[1].Kill(new DamageInfo(10f, colonist));
 Console.WriteLine($"The bearer's kill of a drone: {Drones().Length - before} new drones");
