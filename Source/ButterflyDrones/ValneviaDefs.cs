@@ -9,9 +9,6 @@ using Verse;
 
 namespace Valnevia.ButterflyDrones
 {
-    using RimWorld;
-    using Verse;
-
     public static class ValneviaDefs
     {
         // Cache HediffDefs
