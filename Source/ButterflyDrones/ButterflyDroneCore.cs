@@ -86,11 +86,9 @@ namespace Valnevia.ButterflyDrones
                     continue;
                 if (self.Faction == null || pawn.Faction != self.Faction)
                     continue;
-                var hediffs = pawn.health.hediffSet.hediffs;
                 // Any tendable hediff counts, not only injuries, which matches the generic
                 // fallback in TryTendOne.
-                bool hasTendable = hediffs.Any(h => h.TendableNow());
-                if (hasTendable)
+                if (pawn.health.hediffSet.hediffs.Any(h => h.TendableNow()))
                     return pawn;
             }
             return null;

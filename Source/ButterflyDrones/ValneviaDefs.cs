@@ -55,10 +55,8 @@ namespace Valnevia.ButterflyDrones
             var hs = p.health.hediffSet;
             // The live condition is tested first, and the dead one only when it is absent, so a
             // drone counts whether alive or dead.
-            bool live = LiveCtrl != null && hs.HasHediff(LiveCtrl);
-            if (live) return true;
-            bool dead = DeadCtrl != null && hs.HasHediff(DeadCtrl);
-            return dead;
+            if (LiveCtrl != null && hs.HasHediff(LiveCtrl)) return true;
+            return DeadCtrl != null && hs.HasHediff(DeadCtrl);
         }
 
         public static bool KillerHasOnKillSpawner(Pawn killer)

@@ -160,8 +160,6 @@ namespace Valnevia.Weapons
             // The base shot runs first so the getter above can fill the sound and muzzle fields.
             bool success = base.TryCastShot();
 
-            var comp = Comp;
-
             if (success)
             {
                 var map = Caster?.Map;
@@ -191,7 +189,7 @@ namespace Valnevia.Weapons
                 }
 
                 // Only a successful shot advances the sequence.
-                comp?.Notify_ShotFired();
+                Comp?.Notify_ShotFired();
             }
 
             // Clearing after every attempt keeps a previous shot's sound or muzzle from replaying.
