@@ -51,8 +51,8 @@ namespace Valnevia.ButterflyDrones
                 if (entry == null || entry.pawnKind == null) continue;
 
                 // Every entry spawns at least one pawn, so a count range of 0~0 still yields 1.
-                int num = Mathf.Max(1, entry.count.RandomInRange);
-                for (int i = 0; i < num; i++)
+                int count = Mathf.Max(1, entry.count.RandomInRange);
+                for (int i = 0; i < count; i++)
                 {
                     IntVec3 spawnCell;
                     // The radius is rounded up, so 1.5 searches 2 cells; if no standable cell is
@@ -81,9 +81,9 @@ namespace Valnevia.ButterflyDrones
                     {
                         for (int h = 0; h < entry.initialHediffs.Count; h++)
                         {
-                            HediffDef hef = entry.initialHediffs[h];
-                            if (hef != null)
-                                pawn.health.AddHediff(hef);
+                            HediffDef hediffDef = entry.initialHediffs[h];
+                            if (hediffDef != null)
+                                pawn.health.AddHediff(hediffDef);
                         }
                     }
                 }

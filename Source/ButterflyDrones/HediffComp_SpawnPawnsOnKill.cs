@@ -61,8 +61,8 @@ namespace Valnevia.ButterflyDrones
                     {
                         for (int j = 0; j < entry.initialHediffs.Count; j++)
                         {
-                            HediffDef hDef = entry.initialHediffs[j];
-                            if (hDef != null) newPawn.health.AddHediff(hDef);
+                            HediffDef hediffDef = entry.initialHediffs[j];
+                            if (hediffDef != null) newPawn.health.AddHediff(hediffDef);
                         }
                     }
                 }

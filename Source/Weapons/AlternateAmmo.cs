@@ -144,12 +144,12 @@ namespace Valnevia.Weapons
             {
                 var comp = Comp;
                 if (comp != null &&
-                    comp.TryGetCurrent(out ThingDef alt, out SoundDef s, out EffecterDef e) &&
-                    alt != null)
+                    comp.TryGetCurrent(out ThingDef projectile, out SoundDef sound, out EffecterDef muzzle) &&
+                    projectile != null)
                 {
-                    _soundThisShot = s;
-                    _muzzleThisShot = e;
-                    return alt;
+                    _soundThisShot = sound;
+                    _muzzleThisShot = muzzle;
+                    return projectile;
                 }
                 return base.Projectile;
             }
@@ -174,11 +174,11 @@ namespace Valnevia.Weapons
                     {
                         try
                         {
-                            var eff = _muzzleThisShot.Spawn();
-                            if (eff != null)
+                            var effecter = _muzzleThisShot.Spawn();
+                            if (effecter != null)
                             {
-                                eff.Trigger(Caster, currentTarget.ToTargetInfo(map));
-                                eff.Cleanup();
+                                effecter.Trigger(Caster, currentTarget.ToTargetInfo(map));
+                                effecter.Cleanup();
                             }
                         }
                         catch (System.Exception ex)
